@@ -475,10 +475,26 @@ namespace VELBELIO.Data.DB.DDA
 
         public override string ConverterPassword { get { return Password1; } }
 
+        internal void Convert(VistaDBDatabase database)
+        {
+            Database = database;
+
+            this.InnerConvert();
+        }
+
         public override void Convert(string filename)
         {
             Open(filename, ConverterPassword);
 
+            InnerConvert();
+
+            Database.UpdateFileVersion(20100406);
+
+            Close();
+        }
+
+        private void InnerConvert()
+        {
             VistaDBTable ftT = new VistaDBTable(Database, "FactType");
 
             ftT.Open();
@@ -546,10 +562,6 @@ namespace VELBELIO.Data.DB.DDA
 
                 table.CreateFinalize();
             }
-
-            Database.UpdateFileVersion(20100406);
-
-            Close();
         }
     }
 }

@@ -490,7 +490,7 @@ namespace VELBELIO.Data.DB.DDA
         /// <returns>A string.</returns>
         public static string GetStringEx(this VistaDBTable tbl, int columnIndex)
         {
-            return tbl.Columns[columnIndex].ColumnWidth > 1024 ? NextDbUtil.Unescape(tbl.GetMemo(columnIndex)) : NextDbUtil.Unescape(tbl.GetString(columnIndex));
+            return tbl.Columns[columnIndex].ColumnWidth > 1024 ? StringExtensions.Unescape(tbl.GetMemo(columnIndex)) : StringExtensions.Unescape(tbl.GetString(columnIndex));
         }
     }
 }

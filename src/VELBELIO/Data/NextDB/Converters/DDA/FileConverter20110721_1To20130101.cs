@@ -10,7 +10,6 @@ using VistaDB.DDA;
 using VistaDB.Provider;
 using VELBELIO.Data.NextDB;
 using VELBELIO.Data.NextDB.Converters;
-using VELBELIO.Data.NextDB.Util;
 using System.Diagnostics;
 using VELBELIO.Data.DB.DDA.Properties;
 
