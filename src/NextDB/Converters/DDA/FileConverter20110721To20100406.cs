@@ -295,9 +295,9 @@ namespace VELBELIO.Data.DB.DDA
             relTable.DropColumn("CreateDate");
             relTable.AlterTableFinalize(true);
             repositoryTable.AlterTable();
-            relTable.DropColumn("UpdateDate");
-            relTable.DropColumn("CreateDate");
-            relTable.AlterTableFinalize(true);
+            repositoryTable.DropColumn("UpdateDate");
+            repositoryTable.DropColumn("CreateDate");
+            repositoryTable.AlterTableFinalize(true);
             VistaDBTable settingTable = new VistaDBTable(Database, "Setting");
             settingTable.AlterTable();
             settingTable.DropColumn("UpdateDate");

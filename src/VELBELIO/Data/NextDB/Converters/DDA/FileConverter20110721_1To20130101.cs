@@ -183,6 +183,9 @@ namespace VELBELIO.Data.DB.DDA
                                         {
                                             // skip record
                                             Trace.TraceError("Record skipped : {0}", ex.Message);
+
+                                            // the provider leaves the failed statement unreset: reset it before the next record
+                                            try { sqliteCmd.Reset(); } catch (SQLiteException) { }
                                         }
                                         else
                                         {
