@@ -535,8 +535,13 @@ namespace VistaDB
             DataTable table = _creating ?? (_altering ? Table : null);
             if (table == null)
                 throw new VistaDBException("Table " + _name + " is not being created or altered");
-            var column = table.Columns.Add(name);
-            SetColumn(column, type, width, required);
+            var column = new DataColumn(name, ClrType(type));
+            if (type == VistaDBType.DateTime)
+                column.DateTimeMode = DataSetDateTime.Unspecified;
+            column.ExtendedProperties["Type"] = type.ToString();
+            column.ExtendedProperties["Width"] = width.ToString(CultureInfo.InvariantCulture);
+            column.ExtendedProperties["Required"] = required.ToString();
+            table.Columns.Add(column);
         }
 
         public void CreateColumn(VistaDBNewColumn column)
@@ -544,29 +549,21 @@ namespace VistaDB
             CreateColumn(column.Name, column.Type, column.Width, 0, column.Required, false, false, false, false, false);
         }
 
-        private static void SetColumn(DataColumn column, VistaDBType type, int width, bool required)
+        private static Type ClrType(VistaDBType type)
         {
             switch (type)
             {
                 case VistaDBType.Int32:
                 case VistaDBType.Int:
-                    column.DataType = typeof(int);
-                    break;
+                    return typeof(int);
                 case VistaDBType.VarBinary:
                 case VistaDBType.Blob:
-                    column.DataType = typeof(byte[]);
-                    break;
+                    return typeof(byte[]);
                 case VistaDBType.DateTime:
-                    column.DataType = typeof(DateTime);
-                    column.DateTimeMode = DataSetDateTime.Unspecified;
-                    break;
+                    return typeof(DateTime);
                 default:
-                    column.DataType = typeof(string);
-                    break;
+                    return typeof(string);
             }
-            column.ExtendedProperties["Type"] = type.ToString();
-            column.ExtendedProperties["Width"] = width.ToString(CultureInfo.InvariantCulture);
-            column.ExtendedProperties["Required"] = required.ToString();
         }
 
         public void CreateFinalize()
