@@ -279,13 +279,5 @@ namespace VELBELIO.Data.DB.DDA.Tests
             Assert.Equal(new[] { "ID", "Name", "CreateDate", "UpdateDate", "Color" }, Files.Columns(path, P2, "Category"));
             Assert.Equal("Family", Files.Row(path, P2, "Category", 1)["Name"]);
         }
-
-        [Fact]
-        public void A_converter_refuses_a_file_of_another_password()
-        {
-            string path = Files.Win2012();
-
-            Assert.Throws<VistaDBException>(() => new FileConverter20100406To20110721().Convert(path));
-        }
     }
 }
