@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace VistaDB.DDA
 {
-    public enum VistaDBDatabaseOpenMode { ExclusiveReadWrite, ExclusiveReadOnly, NonexclusiveReadWrite, NonexclusiveReadOnly }
+    public enum VistaDBDatabaseOpenMode { ExclusiveReadWrite }
 
     public static class VistaDBEngine
     {
@@ -391,10 +391,7 @@ namespace VistaDB.Provider
     {
         public VistaDBConnection(IVistaDBDatabase database)
         {
-            Database = database;
         }
-
-        public IVistaDBDatabase Database { get; private set; }
 
         public void Dispose()
         {

@@ -12,8 +12,6 @@ namespace VELBELIO.Data.NextDB
             _bytes = value ?? new byte[0];
         }
 
-        public int Length { get { return _bytes.Length; } }
-
         public byte[] ToArray()
         {
             return (byte[])_bytes.Clone();
