@@ -86,16 +86,6 @@ namespace VistaDB
         {
             table.ExtendedProperties["Indexes"] = string.Join("/", indexes.Select(i => i.Item1 + "|" + (int)i.Item2 + "|" + i.Item3));
         }
-
-        public static VistaDBType ColumnType(DataColumn column)
-        {
-            return (VistaDBType)Enum.Parse(typeof(VistaDBType), (string)column.ExtendedProperties["Type"]);
-        }
-
-        public static int ColumnWidth(DataColumn column)
-        {
-            return int.Parse((string)column.ExtendedProperties["Width"]);
-        }
     }
 
     public class VistaDBDatabase
@@ -193,8 +183,8 @@ namespace VistaDB
         internal VistaDBColumn(DataColumn column)
         {
             Name = column.ColumnName;
-            VistaDBType = VistaDBFile.ColumnType(column);
-            ColumnWidth = VistaDBFile.ColumnWidth(column);
+            VistaDBType = (VistaDBType)Enum.Parse(typeof(VistaDBType), (string)column.ExtendedProperties["Type"]);
+            ColumnWidth = int.Parse((string)column.ExtendedProperties["Width"]);
             AllowNull = column.ExtendedProperties["Required"] as string != "True";
         }
 

@@ -339,20 +339,19 @@ namespace VistaDB.DDA
 
     internal class Column : IVistaDBColumnAttributes
     {
+        private readonly VistaDBColumn _column;
+
         public Column(DataColumn column)
         {
-            Name = column.ColumnName;
-            Type = VistaDBFile.ColumnType(column);
-            MaxLength = VistaDBFile.ColumnWidth(column);
-            AllowNull = column.ExtendedProperties["Required"] as string != "True";
+            _column = new VistaDBColumn(column);
         }
 
-        public string Name { get; private set; }
+        public string Name { get { return _column.Name; } }
         public string Caption { get { return Name; } }
-        public VistaDBType Type { get; private set; }
-        public int MaxLength { get; private set; }
+        public VistaDBType Type { get { return _column.VistaDBType; } }
+        public int MaxLength { get { return _column.ColumnWidth; } }
         public int CodePage { get { return 0; } }
-        public bool AllowNull { get; private set; }
+        public bool AllowNull { get { return _column.AllowNull; } }
         public string Description { get { return string.Empty; } }
         public bool ReadOnly { get { return false; } }
         public bool Encrypted { get { return false; } }
