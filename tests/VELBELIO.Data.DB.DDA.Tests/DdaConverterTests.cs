@@ -175,7 +175,8 @@ namespace VELBELIO.Data.DB.DDA.Tests
                 new object[] { "ID", 3, "LinkID", 5 });
             Files.Insert(path, P1, "Person", new object[] { "ID", 5, "Name", "Ann", "BirthDate1", 400, "DeathDate1", 500, "DeathDate2", 600 });
             Files.Insert(path, P1, "Publication", new object[] { "ID", 1, "Type", "Arbre de Noël",
-                "Xml", Encoding.Unicode.GetBytes("<Publication><Type>Tableau d'ascendance</Type></Publication>") });
+                "Xml", Encoding.Unicode.GetBytes("<Publication><Type>Tableau d'ascendance</Type></Publication>") },
+                new object[] { "ID", 2, "Type", "Descendant Chart", "Xml", Encoding.Unicode.GetBytes("<Publication><Type>Arbre de Noël</Type></Publication>") });
 
             new FileConverter20100406To20110721().Convert(path);
 
@@ -185,8 +186,11 @@ namespace VELBELIO.Data.DB.DDA.Tests
             Assert.Equal(new object[] { "Ann", "400", "500:600", null }, new[] { person["Name"], person["BirthDate"], person["DeathDate"], person["MarriageDate"] });
             Assert.Equal(new[] { "_DEST", "_ORIG", "_ORDI" }, new[] { 89, 90, 91 }.Select(id => Files.Row(path, P2, "FactType", id)["Tag"]).ToArray());
             var publication = Files.Row(path, P2, "Publication", 1);
-            Assert.Equal("Undefined", publication["Type"]);
+            Assert.Equal("Arbre de Noël", publication["Type"]);
             Assert.Contains("<Type>Pedigree</Type>", Encoding.Unicode.GetString((byte[])publication["Xml"]));
+            publication = Files.Row(path, P2, "Publication", 2);
+            Assert.Equal("Descendant", publication["Type"]);
+            Assert.Equal("<Publication><Type>Arbre de Noël</Type></Publication>", Encoding.Unicode.GetString((byte[])publication["Xml"]));
             Assert.Contains("ExternalID", Files.Columns(path, P2, "SourceLink"));
             Assert.Contains("UpdateDate", Files.Columns(path, P2, "Repository"));
             Assert.Equal(new[] { "ItemID", "TableID", "DeleteDate" }, Files.Columns(path, P2, "Deleted"));
@@ -261,7 +265,7 @@ namespace VELBELIO.Data.DB.DDA.Tests
             Assert.Equal(FileConverter20100406To20110721.ChartReportType.Undefined, FileConverter20100406To20110721.MapDisplayableType("No such chart"));
             Assert.Equal("Kinship", FileConverter20100406To20110721.TokenizePublicationType("Rapport de parenté"));
             Assert.Equal("Fan360", FileConverter20100406To20110721.TokenizePublicationType("Fan360"));
-            Assert.Equal("Undefined", FileConverter20100406To20110721.TokenizePublicationType("No such chart"));
+            Assert.Null(FileConverter20100406To20110721.TokenizePublicationType("No such chart"));
         }
 
         [Fact]

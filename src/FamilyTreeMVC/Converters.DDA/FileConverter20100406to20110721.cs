@@ -264,7 +264,7 @@ namespace VELBELIO.Data.DB.DDA
             }
             else
             {
-                return Enum.GetName(typeof(ChartReportType), ChartReportType.Undefined);
+                return null;
             }
         }
 
@@ -670,7 +670,7 @@ namespace VELBELIO.Data.DB.DDA
                         {
                             xmlNode = xmlDoc.SelectSingleNode("//reportType");
                         }
-                        if (xmlNode != null)
+                        if (xmlNode != null && MapDisplayableType(xmlNode.InnerText) != ChartReportType.Undefined)
                         {
 
                             xmlNode.InnerText = TokenizePublicationType(xmlNode.InnerText);
