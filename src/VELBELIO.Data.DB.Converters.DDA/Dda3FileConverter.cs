@@ -87,6 +87,7 @@ namespace VELBELIO.Data.DB.DDA
                 catch (Exception)
                 {
                     rowCounts[i] = -1;
+                    throw;
                 }
             }
 
@@ -137,6 +138,7 @@ namespace VELBELIO.Data.DB.DDA
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

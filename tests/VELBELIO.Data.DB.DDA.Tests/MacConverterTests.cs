@@ -34,6 +34,24 @@ namespace VELBELIO.Data.DB.DDA.Tests
         }
 
         [Fact]
+        public void J15_a_row_the_windows_file_refuses_fails_the_conversion_and_keeps_the_file()
+        {
+            string path = Files.Win2009();
+            VistaDBDatabase db = Files.Open(path, P1);
+            var person = new VistaDBTable(db, "Person");
+            person.AlterTable();
+            person.DropColumn("PersonGUID");
+            person.AlterTableFinalize(true);
+            db.Close();
+            Files.Insert(path, P1, "Person", new object[] { "ID", 1, "Name", "Ann" });
+
+            Assert.ThrowsAny<System.FormatException>(() => new FileConverterMac1Win().Convert(path));
+
+            Assert.Equal("Ann", Files.Row(path, P1, "Person", 1)["Name"]);
+            Assert.Equal(new[] { "20090330" }, Files.Setting(path, P1, "FileVersion"));
+        }
+
+        [Fact]
         public void J16_a_mac_2_file_becomes_a_windows_20110721_file()
         {
             string path = Files.Win2012();
