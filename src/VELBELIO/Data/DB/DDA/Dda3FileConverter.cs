@@ -45,8 +45,7 @@ namespace VELBELIO.Data.DB.DDA
 
             for (int i = 0, l = _destinationDBStruct.TableCount; i < l; i++)
             {
-                string tableName = string.Empty;
-                tableName = _sourceDBStruct[i].TableName;
+                string tableName = _sourceDBStruct[i].TableName;
 
                 tableRowCount[i] = GetTableRowCount(tableName);
 
@@ -59,7 +58,7 @@ namespace VELBELIO.Data.DB.DDA
 
             reader.OpenDatabase();
 
-            var dataUpdater = new VistaDB20.DataReader.VistaDB20DataUpdater((object)reader as VistaDB20.DataReader.VistaDB20Reader);
+            var dataUpdater = new VistaDB20.DataReader.VistaDB20DataUpdater(reader as VistaDB20.DataReader.VistaDB20Reader);
 
             for (int i = 0, l = _destinationDBStruct.TableCount; i < l; i++)
             {
@@ -74,7 +73,7 @@ namespace VELBELIO.Data.DB.DDA
                         if (tableReader != null)
                             try
                             {
-                                rowCounts[i] = getValues(totalRowCount, ref currentRowTotal, stepSize, tableReader, i);
+                                rowCounts[i] = copyTableRows(totalRowCount, ref currentRowTotal, stepSize, tableReader, i);
                             }
                             finally
                             {
@@ -104,13 +103,11 @@ namespace VELBELIO.Data.DB.DDA
             reader.CloseDatabase();
 
             dataUpdater.PackDatabase(destFilename, password, null);
-            dataUpdater = null;
         }
 
-        private long getValues(long num1, ref long num2, long num3, IMigrationTableReader tableReader, int num4)
+        private long copyTableRows(long totalRowCount, ref long currentRowTotal, long stepSize, IMigrationTableReader tableReader, int tableIndex)
         {
-            string migratedTableName;
-            migratedTableName = migratedTableName = _sourceDBStruct[num4].TableName;
+            string migratedTableName = _sourceDBStruct[tableIndex].TableName;
 
             IVistaDBTable sourceTable = _dataBase.OpenTable(migratedTableName, true, true);
 
@@ -120,31 +117,27 @@ namespace VELBELIO.Data.DB.DDA
             if (sourceTable.EndOfTable)
                 sourceTable.Close();
 
-            long num5 = 0L;
+            long rowCount = 0L;
             try
             {
                 while (true)
                 {
-                    object[] objArray = GetRecord(sourceTable, _destinationDBStruct[num4]);
+                    object[] record = GetRecord(sourceTable, _destinationDBStruct[tableIndex]);
 
-                    if (objArray == null)
+                    if (record == null)
                         break;
 
-                    tableReader.WriteRecord(objArray);
+                    tableReader.WriteRecord(record);
 
-                    ++num5;
-                    ++num2;
+                    ++rowCount;
+                    ++currentRowTotal;
                 }
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {
                 sourceTable.Close();
             }
-            return num5;
+            return rowCount;
         }
 
         private object[] GetRecord(IVistaDBTable dbTable, TableStructure tblStructure)
@@ -159,8 +152,7 @@ namespace VELBELIO.Data.DB.DDA
             {
                 if (tblStructure.Columns[i].Checked)
                 {
-                    object obj = dbTable.Get(i).Value;
-                    record[dataIndex++] = obj;
+                    record[dataIndex++] = dbTable.Get(i).Value;
                 }
             }
             dbTable.Next();
@@ -174,14 +166,14 @@ namespace VELBELIO.Data.DB.DDA
         private FileDescriptor GetFileVersion()
         {
             int fileRevision = -1;
-            int lFileVersion = 0;
+            int fileVersion = 0;
             var table = _dataBase.OpenTable("Setting", true, false);
 
             table.SetFilter("Name = 'FileVersion'", true);
 
             table.Last();
 
-            string sFileVersion = table.Get(2).ToString();
+            string fileVersionText = table.Get(2).ToString();
 
             table.ResetFilter();
 
@@ -189,29 +181,23 @@ namespace VELBELIO.Data.DB.DDA
 
             table.Last();
 
-            if (!int.TryParse(sFileVersion, out lFileVersion))
-                lFileVersion = -1;
+            if (!int.TryParse(fileVersionText, out fileVersion))
+                fileVersion = -1;
 
-            var fRev = table.Get(2).ToString();
-            if (!(fRev == sFileVersion) && !int.TryParse(fRev, out fileRevision))
+            var fileRevisionText = table.Get(2).ToString();
+            if (!(fileRevisionText == fileVersionText) && !int.TryParse(fileRevisionText, out fileRevision))
                 fileRevision = -1;
 
             table.ResetFilter();
             table.Close();
 
-            return new FileDescriptor(lFileVersion, fileRevision, 1);
+            return new FileDescriptor(fileVersion, fileRevision, 1);
         }
 
         private DatabaseStructure GetDatabaseStructure()
         {
             if (_dataBase?.IsClosed ?? true)
                 return null;
-
-            ArrayList tables = new ArrayList();
-
-            TableStructure[] tableStructures = null;
-
-            ViewStructure[] viewStructures = null;
 
             int lcid = _dataBase.Culture.LCID;
 
@@ -221,16 +207,16 @@ namespace VELBELIO.Data.DB.DDA
 
             int pageSize = _dataBase.PageSize;
 
-            tables = _dataBase.EnumTables();
+            ArrayList tables = _dataBase.EnumTables();
 
-            tableStructures = new TableStructure[tables.Count];
+            TableStructure[] tableStructures = new TableStructure[tables.Count];
 
             for (int i = 0, l = tables.Count; i < l; i++)
             {
-                tableStructures[i] = getTables(tables[i].ToString());
+                tableStructures[i] = getTableStructure(tables[i].ToString());
             }
 
-            viewStructures = getViews();
+            ViewStructure[] viewStructures = getViewStructures();
 
             return new DatabaseStructure(tableStructures, viewStructures, lcid, caseSensitive, description, pageSize);
         }
@@ -243,7 +229,7 @@ namespace VELBELIO.Data.DB.DDA
             }
         }
 
-        private ViewStructure[] getViews()
+        private ViewStructure[] getViewStructures()
         {
             VDB3DBStructure.ViewStructure[] viewStructureAr = null;
             using (var sourceConnection = new VistaDBConnection(_dataBase))
@@ -270,11 +256,9 @@ namespace VELBELIO.Data.DB.DDA
             }
         }
 
-        private TableStructure getTables(string tableName)
+        private TableStructure getTableStructure(string tableName)
         {
-            IVistaDBTableSchema schema = null;
-
-            schema = _dataBase.TableSchema(tableName);
+            IVistaDBTableSchema schema = _dataBase.TableSchema(tableName);
 
 
             int i;
@@ -295,7 +279,7 @@ namespace VELBELIO.Data.DB.DDA
 
                 var defVal = schema.Defaults[columnName];
 
-                columnStructureArray[i] = getColumns(schema[i], id, defVal);
+                columnStructureArray[i] = getColumnStructure(schema[i], id, defVal);
             }
 
             int fkCount = 0;
@@ -313,7 +297,7 @@ namespace VELBELIO.Data.DB.DDA
             {
                 if (info.FKConstraint)
                     continue;
-                indexStructureArray[i] = getIndexes(info, columnList);
+                indexStructureArray[i] = getIndexStructure(info, columnList);
                 ++i;
             }
 
@@ -322,7 +306,7 @@ namespace VELBELIO.Data.DB.DDA
             i = 0;
             foreach (IVistaDBConstraintInformation info in schema.Constraints.Values)
             {
-                constraintStructureArray[i] = getConstraints(info);
+                constraintStructureArray[i] = getConstraintStructure(info);
                 ++i;
             }
 
@@ -331,23 +315,23 @@ namespace VELBELIO.Data.DB.DDA
             i = 0;
             foreach (IVistaDBRelationshipInformation info in schema.ForeignKeys.Values)
             {
-                IVistaDBIndexInformation fi = null;
+                IVistaDBIndexInformation primaryIndex = null;
 
                 var pkSchema = _dataBase.TableSchema(info.PrimaryTable);
 
                 StringBuilder sb = new StringBuilder();
 
-                foreach (IVistaDBIndexInformation i1 in pkSchema.Indexes)
+                foreach (IVistaDBIndexInformation index in pkSchema.Indexes)
                 {
-                    if (i1.Primary)
+                    if (index.Primary)
                     {
-                        fi = i1;
+                        primaryIndex = index;
 
                         break;
                     }
                 }
 
-                foreach (IVistaDBKeyColumn c in fi.KeyStructure)
+                foreach (IVistaDBKeyColumn c in primaryIndex.KeyStructure)
                 {
                     sb.Append('[');
                     sb.Append(pkSchema[c.RowIndex].Name);
@@ -357,22 +341,22 @@ namespace VELBELIO.Data.DB.DDA
 
                 sb.Remove(sb.Length - 1, 1);
 
-                keyStructureArray[i] = getForeignKeys(info, sb.ToString());
+                keyStructureArray[i] = getForeignKeyStructure(info, sb.ToString());
                 ++i;
             }
             return new TableStructure(columnStructureArray, indexStructureArray, keyStructureArray, constraintStructureArray, tableName,
                 schema.Description);
         }
 
-        private ForeignKeyStructure getForeignKeys(IVistaDBRelationshipInformation info, string nameOfKey)
+        private ForeignKeyStructure getForeignKeyStructure(IVistaDBRelationshipInformation info, string primaryKey)
         {
-            string[] triggerNames = info.ForeignKey.Split(';');
+            string[] keyColumns = info.ForeignKey.Split(';');
             StringBuilder sb = new StringBuilder();
 
-            foreach (string triggerName in triggerNames)
+            foreach (string keyColumn in keyColumns)
             {
                 sb.Append('[');
-                sb.Append(triggerName);
+                sb.Append(keyColumn);
                 sb.Append(']');
                 sb.Append(',');
             }
@@ -380,17 +364,17 @@ namespace VELBELIO.Data.DB.DDA
             if (sb.Length > 2)
                 sb.Remove(sb.Length - 1, 1);
 
-            return new ForeignKeyStructure(info.Name, info.PrimaryTable, info.ForeignTable, nameOfKey, sb.ToString(),
+            return new ForeignKeyStructure(info.Name, info.PrimaryTable, info.ForeignTable, primaryKey, sb.ToString(),
                 info.Description, (int)info.UpdateIntegrity, (int)info.DeleteIntegrity);
         }
 
-        private ConstraintStructure getConstraints(IVistaDBConstraintInformation info)
+        private ConstraintStructure getConstraintStructure(IVistaDBConstraintInformation info)
         {
             return new ConstraintStructure(info.Name, info.Expression, info.Description,
                 info.AffectsUpdate, info.AffectsDelete, info.AffectsInsertion);
         }
 
-        private IndexStructure getIndexes(IVistaDBIndexInformation info, ArrayList list)
+        private IndexStructure getIndexStructure(IVistaDBIndexInformation info, ArrayList list)
         {
             var sb = new StringBuilder();
 
@@ -415,7 +399,7 @@ namespace VELBELIO.Data.DB.DDA
             return null;
         }
 
-        private ColumnStructure getColumns(IVistaDBColumnAttributes attribs, IVistaDBIdentityInformation idInfo, IVistaDBDefaultValueInformation valInfo)
+        private ColumnStructure getColumnStructure(IVistaDBColumnAttributes attribs, IVistaDBIdentityInformation idInfo, IVistaDBDefaultValueInformation valInfo)
         {
             bool identity = false;
 
