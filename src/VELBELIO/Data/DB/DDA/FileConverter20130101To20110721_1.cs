@@ -47,29 +47,29 @@ namespace VELBELIO.Data.DB.DDA
                     vistaDb.UpdateFileVersion(20110721);
 
                     // Transfer data from tables
-                    var historyId = 2;
+                    var settingId = 2;
                     foreach (var t in Tables)
                     {
                         if (!t.TransferData) continue;
                         var table = new VistaDBTable(vistaDb, t.Name);
                         table.Open();
-                        using (var reader = sqliteConn.CreateCommand())
+                        using (var command = sqliteConn.CreateCommand())
                         {
-                            reader.CommandText = string.Format("SELECT * FROM {0}", t.Name);
-                            using (var r = reader.ExecuteReader())
+                            command.CommandText = string.Format("SELECT * FROM {0}", t.Name);
+                            using (var reader = command.ExecuteReader())
                             {
-                                while (r.Read())
+                                while (reader.Read())
                                 {
                                     table.Insert();
                                     var keepRecord = true;
                                     foreach (var c in t.Columns)
                                     {
-                                        var val = TranslateToVistaDb(table, r, c, GetValue(r, c.Name));
+                                        var val = TranslateToVistaDb(table, reader, c, GetValue(reader, c.Name));
                                         if (table.TableName == "Setting")
                                         {
                                             if (c.Name == "ID")
                                             {
-                                                val = historyId++;
+                                                val = settingId++;
                                             }
                                             else if (c.Name == "Name")
                                             {
@@ -121,9 +121,6 @@ namespace VELBELIO.Data.DB.DDA
         {
             var ordinal = reader.GetOrdinal(columnName);
             if (reader.IsDBNull(ordinal)) return null;
-            reader.GetDataTypeName(ordinal);
-            reader.GetFieldType(ordinal);
-            reader.GetProviderSpecificFieldType(ordinal);
             return reader.GetValue(ordinal);
         }
 
@@ -203,7 +200,7 @@ namespace VELBELIO.Data.DB.DDA
 
         static FileConverter20130101To20110721_1()
         {
-            var tables = new[]
+            Tables = new[]
             {
                 new VistaDBTableDef
                 {
@@ -786,7 +783,6 @@ namespace VELBELIO.Data.DB.DDA
                     }
                 },
             };
-            Tables = tables;
         }
     }
 }
