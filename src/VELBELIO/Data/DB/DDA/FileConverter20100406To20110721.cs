@@ -641,26 +641,25 @@ namespace VELBELIO.Data.DB.DDA
         public static void FixPublicationInDatabase(VistaDB.VistaDBDatabase database)
         {
             // fixup the publications
-            VistaDB.VistaDBTable resultTable;
-            resultTable = new VistaDB.VistaDBTable(database, "Publication");
-            resultTable.Open();
-            resultTable.First();
-            while (!resultTable.EndOfSet())
+            VistaDB.VistaDBTable publicationTable = new VistaDB.VistaDBTable(database, "Publication");
+            publicationTable.Open();
+            publicationTable.First();
+            while (!publicationTable.EndOfSet())
             {
                 bool qualifyingPost = false;
 
-                String s = TokenizePublicationType(resultTable.GetString("Type"));
+                String s = TokenizePublicationType(publicationTable.GetString("Type"));
 
                 if (!String.IsNullOrEmpty(s))
                 {
-                    resultTable.PutString("Type", s);
+                    publicationTable.PutString("Type", s);
                     qualifyingPost = true;
                 }
 
                 // fix up the XML
                 try
                 {
-                    s = GetBlobString(resultTable, "Xml");
+                    s = GetBlobString(publicationTable, "Xml");
                     if (!String.IsNullOrEmpty(s))
                     {
                         XmlDocument xmlDoc = new XmlDocument();
@@ -679,7 +678,7 @@ namespace VELBELIO.Data.DB.DDA
                             {
                                 xmlDoc.WriteTo(xmlTextWriter);
                                 xmlTextWriter.Flush();
-                                PutBlobString(resultTable, "Xml", stringWriter.GetStringBuilder().ToString());
+                                PutBlobString(publicationTable, "Xml", stringWriter.GetStringBuilder().ToString());
                                 qualifyingPost = true;
                             }
                         }
@@ -690,11 +689,11 @@ namespace VELBELIO.Data.DB.DDA
                 }
                 if (qualifyingPost)
                 {
-                    resultTable.Post();
+                    publicationTable.Post();
                 }
-                resultTable.Next();
+                publicationTable.Next();
             }
-            resultTable.Close();
+            publicationTable.Close();
         }
 
         private static string EncodeDate(uint begin, uint end)
