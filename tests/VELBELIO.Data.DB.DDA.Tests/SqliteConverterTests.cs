@@ -35,7 +35,8 @@ namespace VELBELIO.Data.DB.DDA.Tests
             Files.Insert(path, P2, "ChildRelationship", new object[] { "ID", 1, "PersonID", 77, "RelationshipID", 0 });
             Files.Insert(path, P2, "Note",
                 new object[] { "ID", 1, "LinkID", 1, "LinkTableID", 1, "NoteText", Encoding.Unicode.GetBytes(Rtf) },
-                new object[] { "ID", 2, "LinkID", 1, "LinkTableID", 1, "NoteText", Encoding.Unicode.GetBytes(@"Caf\u00e9") });
+                new object[] { "ID", 2, "LinkID", 1, "LinkTableID", 1, "NoteText", Encoding.Unicode.GetBytes(@"Caf\u00e9") },
+                new object[] { "ID", 3, "LinkID", 1, "LinkTableID", 1, "NoteText", Encoding.Unicode.GetBytes("Caf\\u00e9\n" + Rtf) });
             Files.Insert(path, P2, "Task", new object[] { "ID", 1, "LinkID", 0, "TaskText", "visit" });
             Files.Insert(path, P2, "Setting", new object[] { "ID", 3, "Name", "HomePerson", "StringValue", "1" }, new object[] { "ID", 4, "Name", "WindowSize", "StringValue", "9" });
             return path;
@@ -78,7 +79,8 @@ namespace VELBELIO.Data.DB.DDA.Tests
             Assert.Equal(new object[] { new Guid(Guid1), "Štefan", true, 1L, Created.ToUniversalTime() }, andre);
             Assert.Equal(new object[] { "100:200", 4L, "born" }, Query(path, "SELECT Date, PlaceID, Text FROM Fact WHERE ID = 1")[0]);
             Assert.Equal(new object[] { "visit" }, Query(path, "SELECT TaskText FROM Task")[0]);
-            Assert.Equal(new object[] { Rtf, "Café" }, Query(path, "SELECT NoteText FROM Note ORDER BY ID").Select(r => r[0]).ToArray());
+            // only a note that starts with the RTF marker is kept as RTF
+            Assert.Equal(new object[] { Rtf, "Café", "Café\n{\\rtf1 Café}" }, Query(path, "SELECT NoteText FROM Note ORDER BY ID").Select(r => r[0]).ToArray());
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace VELBELIO.Data.DB.DDA
     /// </summary>
     internal static class StringExtensions
     {
-        private static Regex s_rtfRegex = new Regex(@"^{\\rtf[0-9]", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+        private static Regex s_rtfRegex = new Regex(@"^{\\rtf[0-9]", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
 
         /// <summary>
         /// Escapes the string.

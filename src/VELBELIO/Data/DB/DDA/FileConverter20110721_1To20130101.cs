@@ -198,6 +198,8 @@ namespace VELBELIO.Data.DB.DDA
                             }
                         }
 
+                        table.Close();
+
                         transaction.Commit();
                     }
 
@@ -217,6 +219,12 @@ namespace VELBELIO.Data.DB.DDA
                 // Copy from temp file to real file
 
                 File.Copy(tempDbFile, filename, true);
+            }
+            catch (Exception)
+            {
+                if (ddaDb.Connected)
+                    ddaDb.Close();
+                throw;
             }
             finally
             {
@@ -392,15 +400,23 @@ namespace VELBELIO.Data.DB.DDA
         {
             SQLiteConnection result = CreateSQLiteConnection(filename, Password3);
             result.Open();
-            SQLiteTransaction transaction = result.BeginTransaction();
-            using (SQLiteCommand cmd = result.CreateCommand())
+            try
             {
-                cmd.CommandText = Resources.SQLite;
-                cmd.ExecuteNonQuery();
-                cmd.CommandText = Resources.SQLite_Index;
-                cmd.ExecuteNonQuery();
+                SQLiteTransaction transaction = result.BeginTransaction();
+                using (SQLiteCommand cmd = result.CreateCommand())
+                {
+                    cmd.CommandText = Resources.SQLite;
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = Resources.SQLite_Index;
+                    cmd.ExecuteNonQuery();
+                }
+                transaction.Commit();
             }
-            transaction.Commit();
+            catch (Exception)
+            {
+                result.Dispose();
+                throw;
+            }
             return result;
         }
 
@@ -439,7 +455,7 @@ namespace VELBELIO.Data.DB.DDA
                     case System.Data.DbType.Decimal:
                     case System.Data.DbType.Double:
                     case System.Data.DbType.Int16:
-                        break;
+                        return 0;
                     case System.Data.DbType.Int32:
                     case System.Data.DbType.Int64:
                         return 0;
