@@ -71,9 +71,14 @@ namespace VistaDB20.DataReader
 
             database.Connect();
 
-            database.PackDatabase(oldPassword, CypherType.None, password, CypherType.None, database.CaseSensitive, database.Locale, false);
-
-            database.Close();
+            try
+            {
+                database.PackDatabase(oldPassword, CypherType.None, password, CypherType.None, database.CaseSensitive, database.Locale, false);
+            }
+            finally
+            {
+                database.Close();
+            }
         }
     }
 }

@@ -43,6 +43,11 @@ namespace VELBELIO.Data.DB.DDA
 
                 File.Copy(tempFile, filename, true);
             }
+            catch (Exception)
+            {
+                CloseDatabase();
+                throw;
+            }
             finally
             {
                 Trace.TraceInformation("Deleting temp file '{0}'", tempFile);
@@ -88,6 +93,11 @@ namespace VELBELIO.Data.DB.DDA
                 CloseDatabase();
 
                 File.Copy(tempFile, filename, true);
+            }
+            catch (Exception)
+            {
+                CloseDatabase();
+                throw;
             }
             finally
             {
